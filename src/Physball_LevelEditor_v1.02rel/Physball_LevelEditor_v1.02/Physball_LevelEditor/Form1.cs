@@ -486,7 +486,8 @@ namespace PhysballLevelEditor
 		private void Form1_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
 		{
 			redrawLevel();
-			this.Text="Physball LevelEditor - Tile "+currentTile;
+			if(currentTile!=99)
+				this.Text="Physball LevelEditor - Tile "+currentTile;
 		}
 
 		void initLevel() {

@@ -453,9 +453,9 @@ namespace PhysballLevelEditor
 			bm=new Bitmap(800,600);
 			bmGraphics=Graphics.FromImage(bm);
 
-			for(int y=0;y<TILESX;y++) {
-				for(int x=0;x<TILESY;x++) {
-					bmGraphics.DrawImage(imgTiles[levelMap[y,x]],y*tileSize,x*tileSize,tileSize,tileSize);
+			for(int x=0;x<TILESX;x++) {
+				for(int y=0;y<TILESY;y++) {
+					bmGraphics.DrawImage(imgTiles[levelMap[x,y]],x*tileSize,y*tileSize,tileSize,tileSize);
 				}
 			}
 
@@ -494,12 +494,12 @@ namespace PhysballLevelEditor
 			ballX=400;
 			ballY=300;
 
-			for(int y=0;y<TILESX;y++) {
-				for(int x=0;x<TILESY;x++) {
-					if(y==0 || x==0 || y==19 || x==14)
-						levelMap[y, x]=10;
+			for(int x=0;x<TILESX;x++) {
+				for(int y=0;y<TILESY;y++) {
+					if(x==0 || y==0 || x==19 || y==14)
+						levelMap[x, y]=10;
 					else
-						levelMap[y, x]=0;
+						levelMap[x, y]=0;
 				}
 			}
 		}

@@ -16,8 +16,8 @@ namespace PhysballLevelEditor
 		int currentTile=0;
 
 		private System.Windows.Forms.MainMenu mainMenu1;
-		private System.Windows.Forms.MenuItem menuItem1;
-		private System.Windows.Forms.MenuItem menuItem5;
+		private System.Windows.Forms.MenuItem mnuFile;
+		private System.Windows.Forms.MenuItem mnuTiles;
 		private System.Windows.Forms.MenuItem mnuFileOpen;
 		private System.Windows.Forms.MenuItem mnuFileSave;
 		private System.Windows.Forms.MenuItem mnuFileExit;
@@ -45,7 +45,7 @@ namespace PhysballLevelEditor
 
 		int ballX=400;
 		int ballY=300;
-		private System.Windows.Forms.MenuItem menuItem2;
+		private System.Windows.Forms.MenuItem mnuHelp;
 		private System.Windows.Forms.MenuItem mnuHelpAbout;
 		private System.Windows.Forms.Timer tmrLevelChangeDelay;
 		
@@ -105,12 +105,12 @@ namespace PhysballLevelEditor
 		{
             this.components = new System.ComponentModel.Container();
             this.mainMenu1 = new System.Windows.Forms.MainMenu();
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
+            this.mnuFile = new System.Windows.Forms.MenuItem();
             this.mnuFileNew = new System.Windows.Forms.MenuItem();
             this.mnuFileOpen = new System.Windows.Forms.MenuItem();
             this.mnuFileSave = new System.Windows.Forms.MenuItem();
             this.mnuFileExit = new System.Windows.Forms.MenuItem();
-            this.menuItem5 = new System.Windows.Forms.MenuItem();
+            this.mnuTiles = new System.Windows.Forms.MenuItem();
             this.mnuTile0 = new System.Windows.Forms.MenuItem();
             this.mnuTile1 = new System.Windows.Forms.MenuItem();
             this.mnuTile2 = new System.Windows.Forms.MenuItem();
@@ -121,7 +121,7 @@ namespace PhysballLevelEditor
             this.mnuTile7 = new System.Windows.Forms.MenuItem();
             this.mnuTile10 = new System.Windows.Forms.MenuItem();
             this.mnuTileBall = new System.Windows.Forms.MenuItem();
-            this.menuItem2 = new System.Windows.Forms.MenuItem();
+            this.mnuHelp = new System.Windows.Forms.MenuItem();
             this.mnuHelpAbout = new System.Windows.Forms.MenuItem();
             this.openFileDialog1 = new System.Windows.Forms.OpenFileDialog();
             this.saveFileDialog1 = new System.Windows.Forms.SaveFileDialog();
@@ -132,19 +132,19 @@ namespace PhysballLevelEditor
             // mainMenu1
             // 
             this.mainMenu1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-            this.menuItem1,
-            this.menuItem5,
-            this.menuItem2});
+            this.mnuFile,
+            this.mnuTiles,
+            this.mnuHelp});
             // 
-            // menuItem1
+            // mnuFile
             // 
-            this.menuItem1.Index = 0;
-            this.menuItem1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.mnuFile.Index = 0;
+            this.mnuFile.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.mnuFileNew,
             this.mnuFileOpen,
             this.mnuFileSave,
             this.mnuFileExit});
-            this.menuItem1.Text = "&File";
+            this.mnuFile.Text = "&File";
             // 
             // mnuFileNew
             // 
@@ -174,10 +174,10 @@ namespace PhysballLevelEditor
             this.mnuFileExit.Text = "E&xit";
             this.mnuFileExit.Click += new System.EventHandler(this.mnuFileExit_Click);
             // 
-            // menuItem5
+            // mnuTiles
             // 
-            this.menuItem5.Index = 1;
-            this.menuItem5.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.mnuTiles.Index = 1;
+            this.mnuTiles.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.mnuTile0,
             this.mnuTile1,
             this.mnuTile2,
@@ -188,7 +188,7 @@ namespace PhysballLevelEditor
             this.mnuTile7,
             this.mnuTile10,
             this.mnuTileBall});
-            this.menuItem5.Text = "&Tiles";
+            this.mnuTiles.Text = "&Tiles";
             // 
             // mnuTile0
             // 
@@ -260,12 +260,12 @@ namespace PhysballLevelEditor
             this.mnuTileBall.Text = "Ball";
             this.mnuTileBall.Click += new System.EventHandler(this.mnuTileBall_Click);
             // 
-            // menuItem2
+            // mnuHelp
             // 
-            this.menuItem2.Index = 2;
-            this.menuItem2.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+            this.mnuHelp.Index = 2;
+            this.mnuHelp.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.mnuHelpAbout});
-            this.menuItem2.Text = "&Help";
+            this.mnuHelp.Text = "&Help";
             // 
             // mnuHelpAbout
             // 
